@@ -1,0 +1,95 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+
+namespace PowerLogic
+{
+    /// <summary>
+    /// Collection of graph nodes; PowerNet is a type parameter here, not the game's PowerNet class.
+    /// </summary>
+    public class NodeList<PowerNet> : Collection<InductorNode<PowerNet>>
+    {
+        public NodeList()
+        {
+        }
+
+        /// <summary>
+        /// Fills the collection with default (null) entries, which FindByValue would dereference.
+        /// </summary>
+        public NodeList(int initialSize)
+        {
+            // Add the specified number of items
+            for (var i = 0; i < initialSize; i++)
+                Items.Add(default(InductorNode<PowerNet>));
+        }
+
+
+        /// <summary>
+        /// Returns the first node whose Value equals value, or null if there is none.
+        /// </summary>
+        public InductorNode<PowerNet> FindByValue(PowerNet value)
+        {
+            // search the list for the value
+            foreach (var node in Items)
+                if (node.Value.Equals(value))
+                    return node;
+
+            // if we reached here, we didn't find a matching node
+            return null;
+        }
+    }
+
+
+    public class InductorGraph
+    {
+        public InductorGraph Parent;
+        public List<InductorGraph> ChildNodes;
+    }
+
+
+    /// <summary>
+    /// Generic graph node holding one value and a list of neighbors.
+    /// </summary>
+    public class InductorNode<PowerNet>
+    {
+        public NodeList<PowerNet> neighbors;
+        private PowerNet data;
+
+
+        public InductorNode()
+            : this(default, null)
+        {
+        }
+
+        public InductorNode(PowerNet data)
+            : this(data, null)
+        {
+        }
+
+        public InductorNode(PowerNet data, NodeList<PowerNet> neighbors)
+        {
+            this.data = data;
+            this.neighbors = neighbors;
+        }
+
+        public PowerNet Value
+        {
+            get => data;
+            set => data = value;
+        }
+
+        /// <summary>
+        /// Creates the neighbor list on first access, so this never returns null, unlike the raw
+        /// neighbors field.
+        /// </summary>
+        public NodeList<PowerNet> Neighbors
+        {
+            get
+            {
+                if (neighbors == null)
+                    neighbors = new NodeList<PowerNet>();
+
+                return neighbors;
+            }
+        }
+    }
+}
