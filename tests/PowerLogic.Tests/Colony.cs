@@ -1,0 +1,66 @@
+using System.IO;
+using System.Linq;
+using PowerLogic;
+using RimWorld;
+using Verse;
+using Xunit;
+
+// The stand-in's state is global (DefDatabase, Find, InductorNet.Nets), so tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PowerLogic.Tests
+{
+	/// <summary>Builds layouts from the mod's real defs on a fresh stand-in map.</summary>
+	public class Colony
+	{
+		public readonly Map Map;
+
+		public Colony(int size = 30)
+		{
+			var root = Path.GetDirectoryName(typeof(Colony).Assembly.Location);
+			while (!Directory.Exists(Path.Combine(root, "Defs")))
+				root = Path.GetDirectoryName(root);
+			Host.LoadMod(root);
+			foreach (var research in DefDatabase<ResearchProjectDef>.AllDefs)
+				research.IsFinished = false;
+			Host.LogLines.Clear();
+			InductorNet.Nets?.Clear();
+			Map = Host.NewMap(size);
+		}
+
+		public T Build<T>(string defName, int x, int z) where T : Thing => (T)Host.Build(defName, new IntVec3(x, 0, z), Map);
+
+		public Building Build(string defName, int x, int z) => Build<Building>(defName, x, z);
+
+		/// <summary>A row of conduits from (x1, z) to (x2, z).</summary>
+		public void Conduits(int x1, int x2, int z)
+		{
+			for (var x = x1; x <= x2; x++)
+				Build("PowerConduit", x, z);
+		}
+
+		public Thing At(int x, int z) => new IntVec3(x, 0, z).GetThingList(Map).First();
+
+		public void Tick(int ticks)
+		{
+			for (var i = 0; i < ticks; i++)
+				Map.Tick();
+		}
+
+		public static bool Lit(Thing lamp) => lamp.TryGetComp<CompPowerTrader>().PowerOn;
+
+		/// <summary>Clicks the thing's gizmo with that label.</summary>
+		public static void Click(Thing thing, string label) =>
+			thing.GetGizmos().OfType<Command>().First(g => g.defaultLabel == label).ProcessInput();
+
+		public string Drawn(Thing thing)
+		{
+			Host.DrawLog.Clear();
+			thing.Draw();
+			thing.DrawExtraSelectionOverlays();
+			return string.Join("\n", Host.DrawLog);
+		}
+
+		public void AssertNoErrors() => Assert.DoesNotContain(Host.LogLines, l => l.StartsWith("error") || l.StartsWith("warning"));
+	}
+}
