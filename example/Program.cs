@@ -72,6 +72,14 @@ internal static class Program
 				doomed.Destroy();
 				Console.WriteLine($"  {doomed.ThingID} destroyed");
 				break;
+			case "pawn":
+				var pawn = Host.SpawnPawn(Cell(w, 1), map, w[3] == "hostile");
+				Console.WriteLine($"  {pawn.ThingID} ({pawn.Faction.name}) at {w[1]} {w[2]}");
+				break;
+			case "move":
+				map.AllThings.First(t => t.ThingID == w[1]).Position = Cell(w, 2);
+				Console.WriteLine($"  {w[1]} moved to {w[2]} {w[3]}");
+				break;
 			case "tick":
 				for (var i = int.Parse(w[1]); i > 0; i--)
 					map.Tick();
