@@ -49,9 +49,9 @@ namespace PowerLogic.Tests
 
 		public static bool Lit(Thing lamp) => lamp.TryGetComp<CompPowerTrader>().PowerOn;
 
-		/// <summary>Clicks the thing's gizmo with that label.</summary>
-		public static void Click(Thing thing, string label) =>
-			thing.GetGizmos().OfType<Command>().First(g => g.defaultLabel == label).ProcessInput();
+		/// <summary>Clicks the thing's gizmo with that label (the nth one of them).</summary>
+		public static void Click(Thing thing, string label, int nth = 0) =>
+			thing.GetGizmos().OfType<Command>().Where(g => g.defaultLabel == label).ElementAt(nth).ProcessInput();
 
 		public string Drawn(Thing thing)
 		{
