@@ -5,11 +5,13 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using RimWorld;
+using UnityEngine;
 using Verse;
 
 internal static class Program
 {
 	private static Map map;
+	private static ITab openTab;
 
 	private static int Main(string[] args)
 	{
@@ -126,8 +128,58 @@ internal static class Program
 				foreach (var drawLine in Host.DrawLog)
 					Console.WriteLine("  " + drawLine);
 				break;
+			case "select":
+				Find.Selector.SingleSelectedThing = At(w, 1);
+				Console.WriteLine($"  selected {Find.Selector.SingleSelectedThing.ThingID}");
+				break;
+			case "tab":
+				var tabType = Find.Selector.SingleSelectedThing.def.inspectorTabs.First(t => t.Name == w[1]);
+				openTab = (ITab)Activator.CreateInstance(tabType);
+				openTab.OnOpen();
+				ShowTab();
+				break;
+			case "hover":
+				Host.Hover = new Vector2(Number(w[1]), Number(w[2]));
+				ShowTab();
+				break;
+			case "click":
+				Host.Click(Number(w[1]), Number(w[2]));
+				openTab.Fill();
+				ShowTab();
+				break;
+			case "type":
+				Host.Type(Number(w[1]), Number(w[2]), string.Join(" ", w.Skip(3)));
+				openTab.Fill();
+				ShowTab();
+				break;
+			case "closetab":
+				openTab.Close();
+				openTab = null;
+				Console.WriteLine("  tab closed");
+				break;
+			case "window":
+				Find.WindowStack.Pick(int.Parse(w[1]));
+				Console.WriteLine($"  picked {w[1]}");
+				if (openTab != null)
+					ShowTab();
+				break;
 			default:
 				throw new InvalidOperationException("unknown command " + w[0]);
+		}
+	}
+
+	/// <summary>Draws the open tab as it stands and prints its screen, then any window waiting on top.</summary>
+	private static void ShowTab()
+	{
+		openTab.Fill();
+		foreach (var control in Host.ScreenLog)
+			Console.WriteLine("  " + control);
+		if (Find.WindowStack.Top is Window window)
+		{
+			Console.WriteLine("  window" + (window is Dialog_MessageBox box ? $" \"{box.text}\"" : "") + ":");
+			var index = 0;
+			foreach (var choice in window.ChoiceLabels)
+				Console.WriteLine($"    {index++}: {choice}");
 		}
 	}
 

@@ -342,7 +342,7 @@ namespace Verse
 				Log.Warning("Missing translation key " + key);
 				return key;
 			}
-			return string.Format(CultureInfo.InvariantCulture, text, args);
+			return args.Length == 0 ? text : string.Format(CultureInfo.InvariantCulture, text, args);
 		}
 	}
 }

@@ -61,6 +61,30 @@ namespace PowerLogic.Tests
 			return string.Join("\n", Host.DrawLog);
 		}
 
+		/// <summary>Selects the thing and opens its tab as the host does.</summary>
+		public static T OpenTab<T>(Thing thing) where T : ITab, new()
+		{
+			Find.Selector.SingleSelectedThing = thing;
+			var tab = new T();
+			tab.OnOpen();
+			tab.Fill();
+			return tab;
+		}
+
+		/// <summary>Clicks a point of the tab's screen, then draws it afresh and returns what it shows.</summary>
+		public static string Click(ITab tab, float x, float y)
+		{
+			Host.Click(x, y);
+			tab.Fill();
+			return Screen(tab);
+		}
+
+		public static string Screen(ITab tab)
+		{
+			tab.Fill();
+			return string.Join("\n", Host.ScreenLog);
+		}
+
 		public void AssertNoErrors() => Assert.DoesNotContain(Host.LogLines, l => l.StartsWith("error") || l.StartsWith("warning"));
 	}
 }
