@@ -447,7 +447,7 @@ namespace PowerLogic
                             if (l.drawlimiter)
                                 SetInductorPair(l, l.drawlimitersdraw);
                             else
-                                SetInductorPair(l, drawnoverpossible);
+                                SetInductorPair(l, drawnoverpossible / tin_count);
                     }
                     else
                     {
