@@ -163,6 +163,15 @@ internal static class Program
 				if (openTab != null)
 					ShowTab();
 				break;
+			case "save":
+				Host.Save(map, w[1]);
+				Console.WriteLine($"  saved {map.AllThings.Count()} things to {w[1]}");
+				break;
+			case "load":
+				map = Host.Load(w[1]);
+				openTab = null;
+				Console.WriteLine($"  loaded {map.AllThings.Count()} things from {w[1]} into a new map");
+				break;
 			default:
 				throw new InvalidOperationException("unknown command " + w[0]);
 		}

@@ -60,6 +60,9 @@ namespace RimWorld
 		{
 			base.PostExposeData();
 			Scribe_Values.Look(ref powerOnInt, "powerOn");
+			var output = PowerOutput;
+			Scribe_Values.Look(ref output, "powerOutput", -Props.basePowerConsumption);
+			PowerOutput = output;
 		}
 	}
 
