@@ -18,8 +18,6 @@ namespace UnityEngine
 
 		public static readonly Vector2 zero = new Vector2(0f, 0f);
 
-		public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-
 		public override string ToString() => $"({x:0.##}, {y:0.##})";
 	}
 
@@ -45,7 +43,6 @@ namespace UnityEngine
 		public static readonly Vector3 back = new Vector3(0f, 0f, -1f);
 
 		public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
-		public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 		public static Vector3 operator *(float d, Vector3 a) => a * d;
 
@@ -96,14 +93,12 @@ namespace UnityEngine
 		}
 
 		public static readonly Color white = new Color(1f, 1f, 1f);
-		public static readonly Color black = new Color(0f, 0f, 0f);
 		public static readonly Color red = new Color(1f, 0f, 0f);
 		public static readonly Color green = new Color(0f, 1f, 0f);
 		public static readonly Color blue = new Color(0f, 0f, 1f);
 		public static readonly Color yellow = new Color(1f, 0.92f, 0.016f);
 		public static readonly Color cyan = new Color(0f, 1f, 1f);
 		public static readonly Color magenta = new Color(1f, 0f, 1f);
-		public static readonly Color grey = new Color(0.5f, 0.5f, 0.5f);
 		public static readonly Color clear = new Color(0f, 0f, 0f, 0f);
 
 		public static Color Lerp(Color a, Color b, float t)
@@ -121,7 +116,6 @@ namespace UnityEngine
 		public static float Max(float a, float b) => a > b ? a : b;
 		public static float Min(float a, float b) => a < b ? a : b;
 		public static float Floor(float f) => (float)Math.Floor(f);
-		public static float Round(float f) => (float)Math.Round(f);
 		public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
 		public static float Clamp01(float value) => Clamp(value, 0f, 1f);
 	}
@@ -141,8 +135,6 @@ namespace UnityEngine
 			this.height = height;
 		}
 
-		public float xMin => x;
-		public float yMin => y;
 		public float xMax => x + width;
 		public float yMax => y + height;
 

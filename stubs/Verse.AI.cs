@@ -50,24 +50,19 @@ namespace Verse.AI
 	public enum TargetIndex
 	{
 		None,
-		A,
-		B,
-		C
+		A
 	}
 
 	public enum PathEndMode
 	{
-		None,
 		OnCell,
 		Touch
 	}
 
 	public enum ToilCompleteMode
 	{
-		Undefined,
 		Instant,
-		PatherArrival,
-		Never
+		PatherArrival
 	}
 
 	public struct LocalTargetInfo
@@ -238,8 +233,7 @@ namespace Verse.AI
 					if (curJob == null)
 						return;
 				}
-				if (toil.defaultCompleteMode == ToilCompleteMode.Never ||
-					(toil.defaultCompleteMode == ToilCompleteMode.PatherArrival && pawn.pather.Moving))
+				if (toil.defaultCompleteMode == ToilCompleteMode.PatherArrival && pawn.pather.Moving)
 					return;
 				toilIndex++;
 				toilStarted = false;

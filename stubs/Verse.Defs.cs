@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Verse.AI;
 
 namespace Verse
 {
@@ -11,9 +10,6 @@ namespace Verse
 	{
 		public string defName;
 		public string label;
-		public string description;
-
-		public string LabelCap => GenText.CapitalizeFirst(label ?? defName);
 
 		public override string ToString() => defName;
 	}
@@ -52,7 +48,6 @@ namespace Verse
 
 	public enum AltitudeLayer
 	{
-		Floor,
 		Building,
 		Pawn,
 		MetaOverlays

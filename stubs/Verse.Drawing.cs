@@ -143,9 +143,7 @@ namespace Verse
 
 	public enum ToStringStyle
 	{
-		Integer,
-		FloatOne,
-		FloatTwo
+		Integer
 	}
 
 	/// <summary>Small conversions the mod calls on numbers, colours and vectors.</summary>
@@ -183,8 +181,7 @@ namespace Verse
 		public static string ToStringDecimalIfSmall(this float f) =>
 			f.ToString(Math.Abs(f) < 10f ? "0.##" : "F0", CultureInfo.InvariantCulture);
 
-		public static string ToStringByStyle(this float f, ToStringStyle style) =>
-			f.ToString(style == ToStringStyle.Integer ? "F0" : style == ToStringStyle.FloatOne ? "F1" : "F2", CultureInfo.InvariantCulture);
+		public static string ToStringByStyle(this float f, ToStringStyle style) => f.ToString("F0", CultureInfo.InvariantCulture);
 	}
 
 	public static class Gen

@@ -23,14 +23,12 @@ namespace Verse
 			this.z = z;
 		}
 
-		public static readonly IntVec3 Zero = new IntVec3(0, 0, 0);
 		public static readonly IntVec3 North = new IntVec3(0, 0, 1);
 		public static readonly IntVec3 East = new IntVec3(1, 0, 0);
 		public static readonly IntVec3 South = new IntVec3(0, 0, -1);
 		public static readonly IntVec3 West = new IntVec3(-1, 0, 0);
 
 		public static IntVec3 operator +(IntVec3 a, IntVec3 b) => new IntVec3(a.x + b.x, a.y + b.y, a.z + b.z);
-		public static IntVec3 operator -(IntVec3 a, IntVec3 b) => new IntVec3(a.x - b.x, a.y - b.y, a.z - b.z);
 		public static bool operator ==(IntVec3 a, IntVec3 b) => a.Equals(b);
 		public static bool operator !=(IntVec3 a, IntVec3 b) => !a.Equals(b);
 
@@ -78,8 +76,6 @@ namespace Verse
 		public static Rot4 East => new Rot4(1);
 		public static Rot4 South => new Rot4(2);
 		public static Rot4 West => new Rot4(3);
-
-		public int AsInt => rotInt;
 
 		public float AsAngle => rotInt * 90f;
 
@@ -245,8 +241,7 @@ namespace Verse
 	{
 		None = 0,
 		Things = 1,
-		PowerGrid = 2,
-		Buildings = 4
+		PowerGrid = 2
 	}
 
 	/// <summary>Nothing is cached here: the console draws each thing afresh, so there is no mesh to rebuild.</summary>

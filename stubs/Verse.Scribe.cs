@@ -30,10 +30,7 @@ namespace Verse
 
 	public enum LookMode
 	{
-		Undefined,
-		Value,
-		Deep,
-		Reference
+		Deep
 	}
 
 	public static class Scribe

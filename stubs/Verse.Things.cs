@@ -10,9 +10,7 @@ namespace Verse
 {
 	public enum DestroyMode
 	{
-		Vanish,
-		Deconstruct,
-		KillFinalize
+		Vanish
 	}
 
 	public class Thing : IExposable, ILoadReferenceable
@@ -117,8 +115,6 @@ namespace Verse
 	public class ThingWithComps : Thing
 	{
 		private readonly List<ThingComp> comps = new List<ThingComp>();
-
-		public List<ThingComp> AllComps => comps;
 
 		internal void InitializeComps()
 		{

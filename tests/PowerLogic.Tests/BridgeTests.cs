@@ -30,7 +30,7 @@ namespace PowerLogic.Tests
 			Assert.Null(second.Beamer);
 
 			Colony.Click(beamer, "Red");
-			Assert.Contains("line from (3.5, 1, 5.5) to (7.5, 1, 5.5) colour Green", colony.Drawn(beamer));
+			Assert.Contains("line from (3.5, 0, 5.5) to (7.5, 0, 5.5) colour Green", colony.Drawn(beamer));
 
 			colony.Build("Generator", 2, 20);
 			var other = colony.Build<Building_PowerBridgeBeamer>("Building_PowerBridgeBeamer", 3, 20);

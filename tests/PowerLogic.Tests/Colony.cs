@@ -39,6 +39,16 @@ namespace PowerLogic.Tests
 				Build("PowerConduit", x, z);
 		}
 
+		/// <summary>A powered remote proximity sensor at 1,15 with a foe in its range, so it sends on channel 0.</summary>
+		public Building SignallingSensor()
+		{
+			Build("Generator", 1, 14);
+			var sensor = Build("Building_RemoteProxSensor", 1, 15);
+			Click(sensor, "Foes ignored");
+			Host.SpawnPawn(new IntVec3(1, 0, 18), Map, true);
+			return sensor;
+		}
+
 		public Thing At(int x, int z) => new IntVec3(x, 0, z).GetThingList(Map).First();
 
 		public void Tick(int ticks)

@@ -22,10 +22,7 @@ namespace PowerLogic.Tests
 		public void RemoteDoorRunsItsActionsInOrderWhileItHearsAPoweredSignal()
 		{
 			var colony = new Colony();
-			colony.Build("Generator", 1, 14);
-			var sensor = colony.Build("Building_RemoteProxSensor", 1, 15);
-			Colony.Click(sensor, "Foes ignored");
-			Host.SpawnPawn(new IntVec3(1, 0, 18), colony.Map, true);
+			colony.SignallingSensor();
 			var generator = colony.Build("Generator", 6, 14);
 			var door = colony.Build<Building_Door>("RemoteDoor", 6, 15);
 			var comp = door.TryGetComp<CompRemoteDoor>();

@@ -52,10 +52,7 @@ namespace PowerLogic.Tests
 		public void RepeaterCarriesASignalToASwitchBeyondTheSensorsReach()
 		{
 			var colony = new Colony();
-			colony.Build("Generator", 1, 14);
-			var sensor = colony.Build("Building_RemoteProxSensor", 1, 15);
-			Colony.Click(sensor, "Foes ignored");
-			Host.SpawnPawn(Cell(1, 18), colony.Map, true);
+			var sensor = colony.SignallingSensor();
 			colony.Build("Generator", 25, 15);
 			var remote = colony.Build("Building_RemoteSwitch", 26, 15);
 			var lamp = colony.Build("Lamp", 27, 15);
@@ -82,10 +79,7 @@ namespace PowerLogic.Tests
 		public void AColonistAppliesPendingChannelsAndTheSecondChannelPairsAfterResearch()
 		{
 			var colony = new Colony();
-			colony.Build("Generator", 1, 14);
-			var sensor = colony.Build("Building_RemoteProxSensor", 1, 15);
-			Colony.Click(sensor, "Foes ignored");
-			Host.SpawnPawn(Cell(1, 18), colony.Map, true);
+			var sensor = colony.SignallingSensor();
 			colony.Build("Generator", 11, 15);
 			var remote = colony.Build("Building_RemoteSwitch", 10, 15);
 			var lamp = colony.Build("Lamp", 9, 15);
