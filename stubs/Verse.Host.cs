@@ -103,7 +103,7 @@ namespace Verse
 		}
 
 		/// <summary>A type by its full name or its plain name, searched in the loaded assemblies.</summary>
-		public static Type ResolveType(string name)
+		private static Type ResolveType(string name)
 		{
 			if (!typeCache.TryGetValue(name, out var type))
 			{
@@ -256,7 +256,7 @@ namespace Verse
 		}
 
 		/// <summary>Drops input that no control took, once a screen has been drawn.</summary>
-		public static void EndFrame()
+		internal static void EndFrame()
 		{
 			pendingClick = false;
 			pendingText = null;
