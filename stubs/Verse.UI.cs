@@ -65,8 +65,6 @@ namespace Verse
 
 	public static class Widgets
 	{
-		private static readonly Stack<Vector2> scrollOffsets = new Stack<Vector2>();
-
 		public static void Label(Rect rect, string label) => Host.Control("label", rect, label);
 
 		public static bool ButtonImage(Rect butRect, Texture2D tex) => Host.TakeClick(Host.Control("button", butRect, tex?.name));
