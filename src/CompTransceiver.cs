@@ -339,6 +339,8 @@ namespace PowerLogic
 			base.PostSpawnSetup(respawnafterload);
 			multichannel = DefDatabase<ResearchProjectDef>.AllDefsListForReading.FirstOrDefault(x => x.defName == "PowerLogicRemotesMultiChannel");
 			CheckValidChannel();
+			if (wantchannel == -1)
+				wantchannel = this.channel;
 			if (Props.SignalSender)
 			{
 				AddThisAsTransmitter();

@@ -54,6 +54,13 @@ namespace PowerLogic.Tests
 
 			flick.SwitchIsOn = true;
 			TickUntil(colony, () => comp.GetChannel1() == 3, 200);
+
+			// A new door's switch to channel 0 sets 0, not one step up from it.
+			var second = colony.Build<Building_Door>("RemoteDoor", 7, 14).TryGetComp<CompRemoteDoor>();
+			second.ActionList.Add(new CompRemoteDoor.DoorAction("DoorChannelSwitch", 60, 1, 0));
+			colony.Tick(100);
+			Assert.Equal(0, second.GetChannel1());
+			Assert.Contains("signal from", second.parent.GetInspectString());
 			colony.AssertNoErrors();
 		}
 	}

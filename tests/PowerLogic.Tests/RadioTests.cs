@@ -109,6 +109,10 @@ namespace PowerLogic.Tests
 			Colony.Click(remote, "Channel up", 1);
 			colony.Tick(5);
 			Assert.Contains("Channel: 1, 2", remote.GetInspectString());
+			var fresh = colony.Build("Building_RemoteSwitch", 10, 16);
+			Colony.Click(fresh, "Channel up", 1);
+			colony.Tick(5);
+			Assert.Contains("Channel: 0, 1", fresh.GetInspectString());
 			Colony.Click(sensor, "Channel up");
 			colony.Tick(45);
 			Assert.Contains("Channel: 2, 2", sensor.GetInspectString());
