@@ -99,7 +99,7 @@ namespace PowerLogic
             if (Power.PowerOn)
             {
                 stringBuilder.Append("PowerLogic.ReceiverListening".Translate());
-                if (CompRemote.ReceivingSig)
+                if (CompRemote.ReceivingSig && CompRemote.SignalOrigin != null)
                 {
                     stringBuilder.Append("PowerLogic.ReceiverDetectSignal".Translate(CompRemote.SignalOrigin.LabelCap));
                     if (CompRemote.SignalBounceOrigin != null && CompRemote.SignalBounceOrigin != CompRemote.SignalOrigin)

@@ -66,6 +66,19 @@ namespace PowerLogic.Tests
 			Assert.Contains("Listening, signal from Remote proximity sensor, relayed by Signal repeater", remote.GetInspectString());
 			Assert.Contains("Listening, signal from Remote proximity sensor", repeater.GetInspectString());
 
+			// The origin stops after the repeater's receive check (every 20 ticks from its first) and before its own
+			// check (from 5), so it stops sending while it still marks the signal; its inspect string holds up meanwhile.
+			colony.Tick(17);
+			Colony.Click(sensor, "Power");
+			for (var i = 0; i < 20; i++)
+			{
+				colony.Tick(1);
+				Assert.Contains("Listening", repeater.GetInspectString());
+			}
+			Colony.Click(sensor, "Power");
+			colony.Tick(45);
+			Assert.True(Colony.Lit(lamp));
+
 			Colony.Click(repeater, "Power");
 			colony.Tick(45);
 			Assert.False(Colony.Lit(lamp));
