@@ -157,6 +157,8 @@ namespace PowerLogic
 		private void AllBlockFlow()
 		{
 			AllowFlow = false;
+			lastflowIn1 = false;
+			lastflowIn2 = false;
 			if (Input1 != null)
 				Input1.AllowFlow(false);
 			if (Input2 != null)

@@ -1,4 +1,5 @@
 using System.Linq;
+using RimWorld;
 using Verse;
 using Xunit;
 
@@ -42,6 +43,19 @@ namespace PowerLogic.Tests
 				seen += Colony.Lit(lamp) ? "1" : "0";
 			}
 			Assert.Equal(expected, seen);
+
+			// Both inputs live again: after a flick off and on, and after a change of rule and back, the rule starts afresh.
+			SetLink(colony, 5, 6, true);
+			var flick = gate.TryGetComp<CompFlickable>();
+			flick.SwitchIsOn = false;
+			colony.Tick(5);
+			flick.SwitchIsOn = true;
+			colony.Tick(5);
+			Assert.Equal(expected[0] == '1', Colony.Lit(lamp));
+			Colony.Click(gate, rule == "XOR" ? "OR" : "XOR");
+			Colony.Click(gate, rule);
+			colony.Tick(5);
+			Assert.Equal(expected[0] == '1', Colony.Lit(lamp));
 			Assert.Contains("Connected to 2 Input(s)", gate.GetInspectString());
 			Assert.Equal(inverter, gate.GetInspectString().Contains("Connected to Inverter"));
 			colony.AssertNoErrors();
