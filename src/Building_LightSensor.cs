@@ -261,10 +261,10 @@ namespace PowerLogic
 
         private void DecreaseThreshold()
         {
-            // The threshold never drops below about 0.1 through these buttons.
+            // The threshold never drops below 0.1 through these buttons.
             if (threshold > 0.1f)
             {
-                threshold -= 0.1f;
+                threshold = Mathf.Max(0.1f, threshold - 0.1f);
             }
         }
 

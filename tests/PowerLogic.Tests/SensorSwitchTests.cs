@@ -99,7 +99,13 @@ namespace PowerLogic.Tests
 			Assert.Contains("Current light: 80%", sensor.GetInspectString());
 			Assert.Contains("Target light: 90%", sensor.GetInspectString());
 
-			Colony.Click(sensor, "Threshold down");
+			for (var i = 0; i < 9; i++)
+				Colony.Click(sensor, "Threshold down");
+			Assert.Contains("Target light: 10%", sensor.GetInspectString());
+			Colony.Click(sensor, "Day mode");
+			colony.Map.glowGrid.glowLevel = 0.05f;
+			colony.Tick(2);
+			Assert.True(Colony.Lit(lamp));
 			Colony.Click(sensor, "Power");
 			colony.Tick(2);
 			Assert.False(sensor.TransmitsPowerNow);
