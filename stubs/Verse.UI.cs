@@ -127,7 +127,7 @@ namespace Verse
 			Host.Control("textfield", rect, buffer);
 		}
 
-		private static float ClickFraction(Rect abs) => Mathf.Clamp01((Host.Hover.x - abs.x) / abs.width);
+		private static float ClickFraction(Rect abs) => Mathf.Clamp01((Host.Hover.x - abs.x) / (abs.width - 1));
 
 		public static void BeginScrollView(Rect outRect, ref Vector2 scrollPosition, Rect viewRect, bool showScrollbars = true)
 		{

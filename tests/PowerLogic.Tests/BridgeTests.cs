@@ -116,7 +116,7 @@ namespace PowerLogic.Tests
 			Colony.Click(tab, 50f, 50f);
 			Assert.Equal(InductorMode.AdaptiveDraw, inductor.DrawMode);
 			Colony.Click(tab, 185f, 80f);
-			Assert.Equal(500f, inductor.drawchangecompensator);
+			Assert.Equal(501f, inductor.drawchangecompensator);
 			screen = Colony.Click(tab, 95f, 115f);
 			Assert.Equal(125f, inductor.overdraw);
 			Assert.Contains("\"Overdraw: 125\"", screen);

@@ -21,9 +21,9 @@ namespace PowerLogic.Tests
 			var tab = Colony.OpenTab<ITab_AdustableLevels>(cutoff);
 			Colony.Click(tab, 115f, 120f);
 			var screen = Colony.Click(tab, 167.5f, 120f);
-			Assert.Contains("\"Cut off and turn on charge\" 0.3~0.45", screen);
-			Assert.Equal(0.3f, cutoff.range.min, 3);
-			Assert.Equal(0.45f, cutoff.range.max, 3);
+			Assert.Contains("\"Cut off and turn on charge\" 0.301~0.451", screen);
+			Assert.Equal(0.301f, cutoff.range.min, 3);
+			Assert.Equal(0.451f, cutoff.range.max, 3);
 			colony.Tick(250);
 			Assert.True(cutoff.TransmitsPowerNow);
 
@@ -45,7 +45,7 @@ namespace PowerLogic.Tests
 			colony.Tick(250);
 			Assert.False(cutoff.TransmitsPowerNow);
 			Colony.Click(tab, 359f, 180f);
-			Assert.Equal(9, cutoff.maxnest);
+			Assert.Equal(10, cutoff.maxnest);
 			colony.Tick(250);
 			Assert.True(cutoff.TransmitsPowerNow);
 			colony.AssertNoErrors();
