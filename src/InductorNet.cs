@@ -413,7 +413,7 @@ namespace PowerLogic
 
             var ispowerforced = tempinductors.Any(x => x.positiveonly);
 
-            var reducednetdata = reducenteddata - netRequiredDrawLimiterDraw + netdoesredirect + newnetrecirectoveruse;
+            var reducednetdata = reducenteddata + netRequiredDrawLimiterDraw + netdoesredirect + newnetrecirectoveruse;
             var drawnoverpossible = 0f;
             var dispercap = 0f;
             // A beamer net with batteries and no positive-only inductor gets the requested draw
@@ -440,7 +440,7 @@ namespace PowerLogic
                     if (netgain - reducednetdata > 0)
                     {
                         passup = 0f;
-                        drawnoverpossible = reducednetdata;
+                        drawnoverpossible = reducednetdata - netRequiredDrawLimiterDraw;
 
                         dispercap = netgain - reducednetdata;
                         foreach (var l in tempinductors)

@@ -90,6 +90,20 @@ namespace PowerLogic.Tests
 			Assert.All(lamps, lamp => Assert.True(Colony.Lit(lamp)));
 			Assert.All(inductors, inductor => Assert.Equal(150f, Output(inductor)));
 			Assert.Single(InductorNet.Nets);
+
+			// Limiter draws beyond the beamer net's gain are cut in proportion; an unlimited inductor beside one never goes negative.
+			var limited = inductors.Cast<Building_PowerBridgeInductor>().ToArray();
+			foreach (var inductor in limited)
+			{
+				inductor.drawlimiter = true;
+				inductor.drawlimitersdraw = 600f;
+			}
+			colony.Tick(250 * 3);
+			Assert.All(inductors, inductor => Assert.Equal(500f, Output(inductor)));
+			limited[1].drawlimiter = false;
+			colony.Tick(250 * 3);
+			Assert.Equal(600f, Output(limited[0]));
+			Assert.Equal(0f, Output(limited[1]));
 		}
 
 		[Fact]
