@@ -86,7 +86,7 @@ namespace PowerLogic
 			if (!this.DestroyedOrNull())
 			{
 				GetComp<CompPowerTrader>().PowerOutput = 0;
-				Find.VisibleMap.mapDrawer.MapMeshDirty(Position, MapMeshFlag.Things);
+				Map.mapDrawer.MapMeshDirty(Position, MapMeshFlag.Things);
 			}
 		}
 
@@ -101,7 +101,7 @@ namespace PowerLogic
 			{
 				Building_PowerBridgeInductor newInductor = null;
 				foreach (
-					var building in Find.VisibleMap.listerBuildings.AllBuildingsColonistOfClass<Building_PowerBridgeInductor>())
+					var building in Map.listerBuildings.AllBuildingsColonistOfClass<Building_PowerBridgeInductor>())
 					if (building.Position.InHorDistOf(Position, 7) && building.Beamer == null &&
 					    building != previousInductor &&
 					    PowerComp.transNet != building.PowerComp.transNet)
@@ -134,13 +134,13 @@ namespace PowerLogic
 			else
 			{
 				foreach (
-					var building in Find.VisibleMap.listerBuildings.AllBuildingsColonistOfClass<Building_PowerBridgeInductor>())
+					var building in Map.listerBuildings.AllBuildingsColonistOfClass<Building_PowerBridgeInductor>())
 					if (building.Position.InHorDistOf(Position, 7) && building.Beamer == null &&
 					    building.PowerComp.transNet != PowerComp.transNet && !building.DestroyedOrNull())
 					{
 						ConnectedInductor = building;
 						building.Beamer = this;
-						Find.VisibleMap.mapDrawer.MapMeshDirty(Position, MapMeshFlag.Things);
+						Map.mapDrawer.MapMeshDirty(Position, MapMeshFlag.Things);
 						break;
 					}
 			}
@@ -231,7 +231,7 @@ namespace PowerLogic
 			if (Inductor.Position.InHorDistOf(Position, 7))
 			{
 				ConnectedInductor = Inductor;
-				Find.VisibleMap.mapDrawer.MapMeshDirty(Position, MapMeshFlag.Things);
+				Map.mapDrawer.MapMeshDirty(Position, MapMeshFlag.Things);
 			}
 		}
 

@@ -206,7 +206,7 @@ namespace PowerLogic
 				}
 				else
 				{
-					if (PrevBeamer != null && !PrevBeamer.HasInductor)
+					if (PrevBeamer != null && !PrevBeamer.DestroyedOrNull() && !PrevBeamer.HasInductor)
 					{
 						SwitchBeamer(PrevBeamer);
 						return;

@@ -43,6 +43,15 @@ namespace PowerLogic.Tests
 			Colony.Click(third, "Reconnect");
 			Assert.Same(other, third.Beamer);
 			Assert.Same(third, other.ConnectedInductor);
+			spare.Destroy();
+			Colony.Click(third, "Reconnect");
+			Assert.Same(other, third.Beamer);
+
+			// A beamer built on a map that is not in view pairs with an inductor on its own map.
+			var away = Host.NewMap(30);
+			Host.Build("Building_PowerBridgeInductor", new IntVec3(25, 0, 5), away);
+			var home = colony.Build<Building_PowerBridgeInductor>("Building_PowerBridgeInductor", 25, 5);
+			Assert.Same(home, colony.Build<Building_PowerBridgeBeamer>("Building_PowerBridgeBeamer", 21, 5).ConnectedInductor);
 			colony.AssertNoErrors();
 		}
 
