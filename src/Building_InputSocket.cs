@@ -78,8 +78,12 @@ namespace PowerLogic
 					}
 				}
 				// Skipped entirely when skipbase is set, so subclasses keep their own Powered
-				// value.
+				// value. While flow is allowed this changes TransmitsPowerNow, so the power net
+				// manager is told as AllowFlow does.
+				var changed = WantsFlow && Powered != isPowered;
 				Powered = isPowered;
+				if (changed)
+					Map.powerNetManager.Notfiy_TransmitterTransmitsPowerNowChanged(PowerComp);
 			}
 		}
 
