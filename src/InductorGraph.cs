@@ -13,7 +13,7 @@ namespace PowerLogic
         }
 
         /// <summary>
-        /// Fills the collection with default (null) entries, which FindByValue would dereference.
+        /// Fills the collection with default (null) entries, which FindByValue passes over.
         /// </summary>
         public NodeList(int initialSize)
         {
@@ -30,7 +30,7 @@ namespace PowerLogic
         {
             // search the list for the value
             foreach (var node in Items)
-                if (node.Value.Equals(value))
+                if (node != null && Equals(node.Value, value))
                     return node;
 
             // if we reached here, we didn't find a matching node

@@ -14,6 +14,8 @@ namespace PowerLogic.Tests
 			Assert.Same(a.Neighbors, a.neighbors);
 			Assert.Same(b, a.Neighbors.FindByValue("b"));
 			Assert.Null(a.Neighbors.FindByValue("c"));
+			// Null entries of a sized list and a node with no value are passed over.
+			Assert.Same(b, new NodeList<string>(2) { new InductorNode<string>(), b }.FindByValue("b"));
 		}
 
 		[Fact]
