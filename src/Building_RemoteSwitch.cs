@@ -53,6 +53,7 @@ namespace PowerLogic
         public override void ExposeData()
         {
             base.ExposeData();
+            Scribe_Values.Look(ref switchIsOn, "SwitchIsOn", false);
             if (Scribe.mode == LoadSaveMode.PostLoadInit)
             {
                 if (flickableComp == null)
