@@ -41,7 +41,7 @@ namespace PowerLogic
         {
             get
             {
-                if (inductors.Count() != 0) return inductors.ToList()[0].PowerComp.transNet;
+                if (inductors.Count() != 0) return inductors[0].PowerComp.transNet;
 
                 return null;
             }
@@ -78,7 +78,7 @@ namespace PowerLogic
         {
             if (inductor.PowerComp.transNet != Powernet)
             {
-                Nets.RemoveAll(x => x.inductors.Count() == 0 || x.inductors.ToList()[0].Map == inductor.Map);
+                Nets.RemoveAll(x => x.inductors.Count() == 0 || x.inductors[0].Map == inductor.Map);
                 var allinductors = inductor.Map.listerBuildings
                     .AllBuildingsColonistOfClass<Building_PowerBridgeInductor>().ToList();
 
@@ -100,7 +100,7 @@ namespace PowerLogic
             // Only the group's first inductor triggers the power calculation, so it runs once per
             // group per pass. The three steps must stay in this order: desired draw, then
             // per-beamer-net allocation, then equalizing.
-            if (inductors.Count() > 0 && inductor == inductors.ToList()[0])
+            if (inductors.Count() > 0 && inductor == inductors[0])
             {
                 SetDesiredPower(out var inductorlist);
                 SetBeamerNets(inductorlist);
@@ -121,7 +121,7 @@ namespace PowerLogic
 
                 Nets.Remove(AbsorbNet);
                 inductors = inductors.Distinct().ToList();
-                if (inductors.Count() != 0) this.UpdateAllPositive(inductors.ToList()[0]);
+                if (inductors.Count() != 0) this.UpdateAllPositive(inductors[0]);
             }
         }
 
@@ -134,9 +134,9 @@ namespace PowerLogic
         {
             if (inductor.Beamer != null)
             {
-                var neitherlights = inductors.Where(el =>
+                var samebeamernet = inductors.Where(el =>
                     el.Beamer != null && inductor.Beamer.PowerComp.transNet == el.Beamer.PowerComp.transNet);
-                foreach (var il in neitherlights) il.positiveonly = inductor.positiveonly;
+                foreach (var il in samebeamernet) il.positiveonly = inductor.positiveonly;
             }
             else
             {
@@ -153,20 +153,20 @@ namespace PowerLogic
             List<Building_PowerBridgeInductor> list,
             Building_PowerBridgeInductor Inductor)
         {
-            var templist = new List<Building_PowerBridgeInductor>();
+            var samenet = new List<Building_PowerBridgeInductor>();
             var others = new List<Building_PowerBridgeInductor>();
             foreach (var inductor in list)
                 if (inductor.PowerComp.transNet == Inductor.PowerComp.transNet)
-                    templist.Add(inductor);
+                    samenet.Add(inductor);
                 else
                     others.Add(inductor);
 
-            var newnet = new InductorNet(templist);
+            var newnet = new InductorNet(samenet);
             Nets.Add(newnet);
             if (others.Count() != 0) SplitNet(others, others[0]);
             if (newnet.inductors.Count() > 0)
             {
-                newnet.UpdateAllPositive(newnet.inductors.ToList()[0]);
+                newnet.UpdateAllPositive(newnet.inductors[0]);
 
                 newnet.SetDesiredPower(out var inductorlist);
 
@@ -207,7 +207,6 @@ namespace PowerLogic
             otherinductors = 0;
 
             var totaldrawlimiterdraw = 0f;
-            var totaldesireddraw = 0f;
             tempinductors = new List<Building_PowerBridgeInductor>();
             foreach (var powerComp in Powernet.powerComps)
             {
@@ -339,16 +338,16 @@ namespace PowerLogic
             var others = new List<Building_PowerBridgeInductor>();
 
 
-            var specialindc = inductorlist
+            var firstpaired = inductorlist
                 .FirstOrDefault(x => x != null && x.Beamer != null);
-            PowerNet tempnet = null;
-            if (specialindc != null)
-                tempnet = specialindc.Beamer.PowerComp.transNet;
+            PowerNet beamernet = null;
+            if (firstpaired != null)
+                beamernet = firstpaired.Beamer.PowerComp.transNet;
 
             foreach (var beamerinductor in inductorlist)
                 if (beamerinductor.Beamer != null)
                 {
-                    if (tempnet == beamerinductor.Beamer.PowerComp.transNet)
+                    if (beamernet == beamerinductor.Beamer.PowerComp.transNet)
                         tempinductors.Add(beamerinductor);
                     else
                         others.Add(beamerinductor);
@@ -357,38 +356,38 @@ namespace PowerLogic
 
             // Records the beamer net's production excluding this group's own beamers. A drop of
             // more than 1 is subtracted again, so a falling supply is handled early.
-            specialindc.Beamer.previousGain = specialindc.Beamer.BeamerGain;
+            firstpaired.Beamer.previousGain = firstpaired.Beamer.BeamerGain;
             var ng = 0f;
-            for (var i = 0; i < tempnet.powerComps.Count; i++)
-                if (tempnet.powerComps[i].parent.WantsToBeOn() && !tempinductors.Any(x =>
-                        x.Beamer == tempnet.powerComps[i].parent
+            for (var i = 0; i < beamernet.powerComps.Count; i++)
+                if (beamernet.powerComps[i].parent.WantsToBeOn() && !tempinductors.Any(x =>
+                        x.Beamer == beamernet.powerComps[i].parent
                     ))
-                    ng += tempnet.powerComps[i].PowerOutput;
+                    ng += beamernet.powerComps[i].PowerOutput;
 
             var netgain = ng;
 
 
-            specialindc.Beamer.BeamerGain = ng;
-            if (specialindc.Beamer.BeamerGain < specialindc.Beamer.previousGain &&
-                Mathf.Max(specialindc.Beamer.BeamerGain, specialindc.Beamer.previousGain)
-                - Mathf.Min(specialindc.Beamer.BeamerGain, specialindc.Beamer.previousGain) > 1)
-                netgain -= specialindc.Beamer.previousGain - specialindc.Beamer.BeamerGain;
+            firstpaired.Beamer.BeamerGain = ng;
+            if (firstpaired.Beamer.BeamerGain < firstpaired.Beamer.previousGain &&
+                Mathf.Max(firstpaired.Beamer.BeamerGain, firstpaired.Beamer.previousGain)
+                - Mathf.Min(firstpaired.Beamer.BeamerGain, firstpaired.Beamer.previousGain) > 1)
+                netgain -= firstpaired.Beamer.previousGain - firstpaired.Beamer.BeamerGain;
 
             var netRequiredDrawLimiterDraw = tempinductors.Sum(x => x.drawlimiter ? x.drawlimitersdraw : 0);
 
-            var reducenteddata = 0f;
+            var requesteddraw = 0f;
             var ndraw = 0f;
-            var fineData = tempinductors.Where(el => !el.drawlimiter).ToList();
-            var tin_count = fineData.Count();
+            var unlimited = tempinductors.Where(el => !el.drawlimiter).ToList();
+            var unlimitedcount = unlimited.Count();
 
-            if (tin_count == 0)
+            if (unlimitedcount == 0)
             {
                 ndraw = PassUpRemainder;
                 passup = ndraw;
             }
             else
             {
-                reducenteddata = tempinductors
+                requesteddraw = tempinductors
                                      .Sum(x => !x.drawlimiter
                                          ? x.drawsync
                                          : 0)
@@ -397,28 +396,28 @@ namespace PowerLogic
 
                 // ndraw is the even share per unlimited inductor; it stays 0 when nothing is
                 // requested.
-                if (reducenteddata != 0) ndraw = reducenteddata / tin_count;
+                if (requesteddraw != 0) ndraw = requesteddraw / unlimitedcount;
             }
 
-            var netdoesredirect = tempinductors
+            var totaloverdraw = tempinductors
                 .Sum(x => !x.drawlimiter && (CanOverdraw || (CanForce && x.ForcedOverDraw))
                     ? x.overdrawsync
                     : 0);
 
 
-            var newnetrecirectoveruse = tempinductors.Sum(x => !x.drawlimiter && Compensate
+            var totalcompensation = tempinductors.Sum(x => !x.drawlimiter && Compensate
                 ? x.drawchangecompensator
                 : 0);
 
 
-            var ispowerforced = tempinductors.Any(x => x.positiveonly);
+            var anypositiveonly = tempinductors.Any(x => x.positiveonly);
 
-            var reducednetdata = reducenteddata + netRequiredDrawLimiterDraw + netdoesredirect + newnetrecirectoveruse;
+            var totaldemand = requesteddraw + netRequiredDrawLimiterDraw + totaloverdraw + totalcompensation;
             var drawnoverpossible = 0f;
-            var dispercap = 0f;
+            var sparegain = 0f;
             // A beamer net with batteries and no positive-only inductor gets the requested draw
             // directly; other beamer nets are capped by their net gain.
-            if (!ispowerforced && specialindc.Beamer.PowerComp.transNet.batteryComps.Count() != 0)
+            if (!anypositiveonly && firstpaired.Beamer.PowerComp.transNet.batteryComps.Count() != 0)
             {
                 passup = 0f;
                 foreach (var l in tempinductors)
@@ -432,46 +431,46 @@ namespace PowerLogic
                 if (netgain < 0)
                 {
                     drawnoverpossible = 0f;
-                    passup = reducednetdata;
+                    passup = totaldemand;
                     foreach (var l in tempinductors) SetInductorPair(l, drawnoverpossible);
                 }
                 else
                 {
-                    if (netgain - reducednetdata > 0)
+                    if (netgain - totaldemand > 0)
                     {
                         passup = 0f;
-                        drawnoverpossible = reducednetdata - netRequiredDrawLimiterDraw;
+                        drawnoverpossible = totaldemand - netRequiredDrawLimiterDraw;
 
-                        dispercap = netgain - reducednetdata;
+                        sparegain = netgain - totaldemand;
                         foreach (var l in tempinductors)
                             if (l.drawlimiter)
                                 SetInductorPair(l, l.drawlimitersdraw);
                             else
-                                SetInductorPair(l, drawnoverpossible / tin_count);
+                                SetInductorPair(l, drawnoverpossible / unlimitedcount);
                     }
                     else
                     {
                         drawnoverpossible = netgain;
  
-                        var lists = tempinductors.Where(el => el.drawlimiter).OrderBy(el => el.drawlimitersdraw).ToList();
+                        var limiters = tempinductors.Where(el => el.drawlimiter).OrderBy(el => el.drawlimitersdraw).ToList();
                         // Fraction of limiter draws the gain can cover. For example, gain 300
                         // against limiter total 600 gives 0.5, so each limiter gets half. At 1 or
                         // more the limiters are fully met and the rest goes to the others.
-                        var cutter = lists.Count == 0? 0: netgain / netRequiredDrawLimiterDraw; //percentage of limited drawlimiterdraws
+                        var cutter = limiters.Count == 0? 0: netgain / netRequiredDrawLimiterDraw; //percentage of limited drawlimiterdraws
                         if (cutter >= 1)
                         {
                             cutter = 1;
                             drawnoverpossible = netgain - netRequiredDrawLimiterDraw;
                         }
-                        foreach (var l in lists)
+                        foreach (var l in limiters)
                         {
                             SetInductorPair(l, cutter * l.drawlimitersdraw);
                         }
 
-                        var reddraw = drawnoverpossible / tin_count;
+                        var reddraw = drawnoverpossible / unlimitedcount;
                         // Unplaced draw is passed to the next beamer net.
-                        passup += (ndraw - reddraw) * tin_count;
-                        foreach (var l in fineData) SetInductorPair(l, reddraw);
+                        passup += (ndraw - reddraw) * unlimitedcount;
+                        foreach (var l in unlimited) SetInductorPair(l, reddraw);
                     }
                 }
             }
@@ -486,21 +485,21 @@ namespace PowerLogic
 
             if (lowerpassup > 0)
             {
-                // Spare gain on this net takes back returned shortfall, up to dispercap, split
+                // Spare gain on this net takes back returned shortfall, up to all of it, split
                 // evenly among the unlimited inductors that are not positive-only.
-                if (tin_count != 0 && dispercap > 0)
+                if (unlimitedcount != 0 && sparegain > 0)
                 {
-                    var rts = 0f;
-                    if (dispercap < lowerpassup)
-                        rts = dispercap / fineData.Count();
+                    var share = 0f;
+                    if (sparegain < lowerpassup)
+                        share = sparegain / unlimited.Count();
                     else
-                        rts = lowerpassup / fineData.Count();
-                    foreach (var l in fineData)
+                        share = lowerpassup / unlimited.Count();
+                    foreach (var l in unlimited)
                         if (!l.positiveonly)
                         {
-                            l.alloweddraw += rts;
+                            l.alloweddraw += share;
                             if (SetInductorPair(l, l.alloweddraw) == 0)
-                                lowerpassup -= rts;
+                                lowerpassup -= share;
                         }
                 }
             }
