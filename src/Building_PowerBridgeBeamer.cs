@@ -63,12 +63,12 @@ namespace PowerLogic
 		public override void Draw()
 		{
 			base.Draw();
-			var vector34 = Gen.TrueCenter(Position, Rotation, RotatedSize, def.Altitude);
+			var beamerCenter = Gen.TrueCenter(Position, Rotation, RotatedSize, def.Altitude);
 			if (ConnectedInductor != null)
 			{
-				var Vec2 = Gen.TrueCenter(ConnectedInductor.Position, ConnectedInductor.Rotation,
+				var inductorCenter = Gen.TrueCenter(ConnectedInductor.Position, ConnectedInductor.Rotation,
 					ConnectedInductor.RotatedSize, ConnectedInductor.def.Altitude);
-				GenDraw.DrawLineBetween(vector34, Vec2, curCol);
+				GenDraw.DrawLineBetween(beamerCenter, inductorCenter, curCol);
 			}
 		}
 
