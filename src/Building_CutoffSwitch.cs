@@ -106,8 +106,8 @@ namespace PowerLogic
                 return;
             }
 
-            Building Building = Current.GetTransmitter(Map);
-            if (Building != null && Building.TransmitsPowerNow && !transmitters.Contains(Current))
+            Building transmitter = Current.GetTransmitter(Map);
+            if (transmitter != null && transmitter.TransmitsPowerNow && !transmitters.Contains(Current))
             {
                 transmitters.Add(Current);
                 Building building = Current.GetFirstBuilding(Map);
@@ -169,20 +169,20 @@ namespace PowerLogic
         public override void DrawExtraSelectionOverlays()
         {
             base.DrawExtraSelectionOverlays();
-            List<IntVec3> range = new List<IntVec3>();
+            List<IntVec3> transmitters = new List<IntVec3>();
             List<Building> batteries = new List<Building>();
             // In short-range mode, the selection overlay redraws every conduit the walk reached
             // and tints each counted battery cyan.
             if (ShortGrab)
             {
-                Shortrange(range, batteries, Position, Position + IntVec3.East, 0);
-                Shortrange(range, batteries, Position, Position + IntVec3.West, 0);
-                Shortrange(range, batteries, Position, Position + IntVec3.North, 0);
-                Shortrange(range, batteries, Position, Position + IntVec3.South, 0);
-                foreach (IntVec3 cell in range)
+                Shortrange(transmitters, batteries, Position, Position + IntVec3.East, 0);
+                Shortrange(transmitters, batteries, Position, Position + IntVec3.West, 0);
+                Shortrange(transmitters, batteries, Position, Position + IntVec3.North, 0);
+                Shortrange(transmitters, batteries, Position, Position + IntVec3.South, 0);
+                foreach (IntVec3 cell in transmitters)
                 {
                     Graphic_Linked linkedGraphic = PowerOverlayMats.LinkedOverlayGraphic.WrapLinked(LinkDrawerType.Transmitter);
-                    Building Building = cell.GetTransmitter(Map);
+                    Building transmitter = cell.GetTransmitter(Map);
                     // Builds a 4-bit mask, with bit i set when cardinal neighbour i links. For
                     // example, links at directions 0 and 2 give 1 + 4 = 5, which selects the
                     // matching atlas sub-material.
@@ -198,8 +198,8 @@ namespace PowerLogic
                         bit *= 2;
                     }
                     LinkDirections linkDirections = (LinkDirections)linkBits;
-                    Material material = MaterialAtlasPool.SubMaterialFromAtlas(linkedGraphic.MatSingleFor(Building), linkDirections);
-                    Graphics.DrawMesh(MeshPool.plane10, cell.ToVector3Shifted(), Building.Rotation.AsQuat, material, 0);
+                    Material material = MaterialAtlasPool.SubMaterialFromAtlas(linkedGraphic.MatSingleFor(transmitter), linkDirections);
+                    Graphics.DrawMesh(MeshPool.plane10, cell.ToVector3Shifted(), transmitter.Rotation.AsQuat, material, 0);
                 }
                 foreach (Building battery in batteries)
                 {
@@ -243,10 +243,8 @@ namespace PowerLogic
             Scribe_Values.Look(ref ShortGrab, "ShortRange", false);
             // Only lowcutoff is saved. highcutoff is rebuilt as its inverse so the pair stays
             // consistent after load.
-            bool f = lowcutoff;
-            Scribe_Values.Look(ref f, "LowCutOff", true);
-            lowcutoff = f;
-            highcutoff = !f;
+            Scribe_Values.Look(ref lowcutoff, "LowCutOff", true);
+            highcutoff = !lowcutoff;
         }
 
         public override bool TransmitsPowerNow
@@ -283,7 +281,7 @@ namespace PowerLogic
                 else
                 {
                     // High-cutoff mode is the reverse. With 0.2 and 0.5, the line connects when
-                    // charge falls to 15% and disconnects once it passes 55%.
+                    // charge falls below 20% and disconnects once it passes 50%.
                     if (!IsOn && currentpercent < CutOff)
                     {
                         IsOn = true;
@@ -341,11 +339,11 @@ namespace PowerLogic
                 // summed over every transmitting cardinal neighbour.
                 foreach (IntVec3 c in GenAdj.CellsAdjacentCardinal(this))
                 {
-                    Building Building = c.GetTransmitter(this.Map);
-                    if (Building != null && Building.TransmitsPowerNow)
+                    Building transmitter = c.GetTransmitter(this.Map);
+                    if (transmitter != null && transmitter.TransmitsPowerNow)
                     {
-                        stored += Building.PowerComp.transNet.CurrentStoredEnergy();
-                        capacity += checknetbatteries(Building.PowerComp.transNet);
+                        stored += transmitter.PowerComp.transNet.CurrentStoredEnergy();
+                        capacity += checknetbatteries(transmitter.PowerComp.transNet);
                     }
                 }
             }
@@ -395,9 +393,9 @@ namespace PowerLogic
                 return 0;
             }
             float total = 0;
-            foreach (Building Building in Batteries)
+            foreach (Building battery in Batteries)
             {
-                CompPowerBattery batteryComp = Building.TryGetComp<CompPowerBattery>();
+                CompPowerBattery batteryComp = battery.TryGetComp<CompPowerBattery>();
                 if (batteryComp != null)
                 {
                     total += batteryComp.Props.storedEnergyMax;
