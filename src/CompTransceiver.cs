@@ -172,9 +172,9 @@ namespace PowerLogic
 			// 24 cells is the same range used by AddThisAsTransmitter, FindTransmitters and
 			// FlickChannel, so the ring matches the real link range.
 			GenDraw.DrawRadiusRing(parent.Position, 24f);
-			List<IntVec3> blueList = new List<IntVec3> { };//able to broadcast and signal arrives
-			List<IntVec3> redList = new List<IntVec3> { };//able to broadcast, receiver has other stuff to attend to
-			List<IntVec3> whiteList = new List<IntVec3> { };//transmitting, but receiver cannot listen.
+			List<IntVec3> matchedList = new List<IntVec3> { };//able to broadcast and signal arrives
+			List<IntVec3> pendingList = new List<IntVec3> { };//able to broadcast, receiver has other stuff to attend to
+			List<IntVec3> unmatchedList = new List<IntVec3> { };//transmitting, but receiver cannot listen.
 			//receiver needs to be:
 			//within visual,
 			//have the receiver comp(since we are a transmitter type),
@@ -187,18 +187,17 @@ namespace PowerLogic
 				if ((Props.SignalSender && current.Props.SignalReceiver) || (Props.SignalReceiver && current.Props.SignalSender))
 				{
 					if (ChannelMatch(current) && !current.WantsChannelFlick)
-						blueList.Add(current.parent.Position);
+						matchedList.Add(current.parent.Position);
 					else if (!current.WantsChannelFlick)
-						whiteList.Add(current.parent.Position);
+						unmatchedList.Add(current.parent.Position);
 					else
-						redList.Add(current.parent.Position);
+						pendingList.Add(current.parent.Position);
 				}
 			}
-			// The colours do not match the list names: the matched list is drawn green, the
-			// unmatched red, and pending changes blue.
-			GenDraw.DrawFieldEdges(blueList, ColorLibrary.Green);
-			GenDraw.DrawFieldEdges(whiteList, ColorLibrary.Red);
-			GenDraw.DrawFieldEdges(redList, ColorLibrary.Blue);
+			// The matched list is drawn green, the unmatched red, and pending changes blue.
+			GenDraw.DrawFieldEdges(matchedList, ColorLibrary.Green);
+			GenDraw.DrawFieldEdges(unmatchedList, ColorLibrary.Red);
+			GenDraw.DrawFieldEdges(pendingList, ColorLibrary.Blue);
 		}
 
 		public static readonly Texture2D ChannelUp = ContentFinder<Texture2D>.Get("PowerLogic/ChannelUp");
@@ -487,8 +486,7 @@ namespace PowerLogic
 		{
 			if (this.WantsChannelFlick)
 			{
-				Vector3 position = default(Vector3);
-				position = this.parent.DrawPos;
+				Vector3 position = this.parent.DrawPos;
 				// Lifted 0.2 above the meta overlay layer so the pending-change icon is drawn over
 				// the building.
 				position.y = AltitudeLayer.MetaOverlays.AltitudeFor() + 0.2f;
