@@ -161,7 +161,7 @@ namespace PowerLogic
                 }
                 // This stays true only when no valid pawn was seen, including while switched off,
                 // and that lets ProximityLost fire.
-                bool foundPawn = true;
+                bool noPawnFound = true;
                 // Requires CompFlickable and CompIFF on the parent; both are dereferenced without
                 // checks.
                 if (this.ParentFlickable.SwitchIsOn)
@@ -171,7 +171,7 @@ namespace PowerLogic
                         Pawn pawn = cell.GetFirstPawn(parent.Map);
                         if (pawn != null && this.ParentIFF.ValidPawn(pawn))
                         {
-                            foundPawn = false;
+                            noPawnFound = false;
 
                             // When already triggered, the sensor stays triggered without
                             // signalling again.
@@ -188,7 +188,7 @@ namespace PowerLogic
                     }
                 }
 
-                if (foundPawn == true && this.SensorTriggered == true)
+                if (noPawnFound == true && this.SensorTriggered == true)
                 {
                     this.SensorTriggered = false;
                     this.parent.BroadcastCompSignal("ProximityLost");
@@ -210,28 +210,28 @@ namespace PowerLogic
             }
             if (this.Props.HasAdjustableRange)
             {
-                Command_Action rng1 = new Command_Action();
-                rng1.icon = RangeUp;
-                rng1.hotKey = KeyBindingDefOf.Misc3;
-                rng1.defaultDesc = "PowerLogic.SensorRangeUpDesc".Translate(this.Props.MinRange.ToString(), this.Props.MaxRange.ToString());
-                rng1.defaultLabel = "PowerLogic.SensorRangeUp".Translate();
-                rng1.action = delegate
+                Command_Action rangeUpCommand = new Command_Action();
+                rangeUpCommand.icon = RangeUp;
+                rangeUpCommand.hotKey = KeyBindingDefOf.Misc3;
+                rangeUpCommand.defaultDesc = "PowerLogic.SensorRangeUpDesc".Translate(this.Props.MinRange.ToString(), this.Props.MaxRange.ToString());
+                rangeUpCommand.defaultLabel = "PowerLogic.SensorRangeUp".Translate();
+                rangeUpCommand.action = delegate
                 {
                     // Steps one cell at a time, clamped by the setter. From 4.8, sixteen clicks
                     // reach 20.8.
                     this.SensorRange++;
                 };
-                Command_Action rng2 = new Command_Action();
-                rng2.icon = RangeDown;
-                rng2.hotKey = KeyBindingDefOf.Misc4;
-                rng2.defaultDesc = "PowerLogic.SensorRangeDownDesc".Translate(this.Props.MinRange.ToString(), this.Props.MaxRange.ToString());
-                rng2.defaultLabel = "PowerLogic.SensorRangeDown".Translate();
-                rng2.action = delegate
+                Command_Action rangeDownCommand = new Command_Action();
+                rangeDownCommand.icon = RangeDown;
+                rangeDownCommand.hotKey = KeyBindingDefOf.Misc4;
+                rangeDownCommand.defaultDesc = "PowerLogic.SensorRangeDownDesc".Translate(this.Props.MinRange.ToString(), this.Props.MaxRange.ToString());
+                rangeDownCommand.defaultLabel = "PowerLogic.SensorRangeDown".Translate();
+                rangeDownCommand.action = delegate
                 {
                     this.SensorRange--;
                 };
-                yield return rng1;
-                yield return rng2;
+                yield return rangeUpCommand;
+                yield return rangeDownCommand;
             }
         }
 
