@@ -33,29 +33,29 @@ namespace PowerLogic
 
             if (this.SelThing is Building_CutoffSwitch)
             {
-                Rect rect2 = new Rect(0f, 0f, rect.width, 24f);
+                Rect lowCutoffRadio = new Rect(0f, 0f, rect.width, 24f);
                 GUI.color = Color.white;
                 // The radio buttons only ever set their flag to true, so any exclusivity between
                 // LowCutOff and HighCutOff depends on the switch's own setters.
-                if (Widgets.RadioButtonLabeled(rect2, "PowerLogic.LowBatCutOff".Translate(), CutoffSwitch.LowCutOff))
+                if (Widgets.RadioButtonLabeled(lowCutoffRadio, "PowerLogic.LowBatCutOff".Translate(), CutoffSwitch.LowCutOff))
                 {
                     CutoffSwitch.LowCutOff = true;
                 }
-                if (Widgets.RadioButtonLabeled(new Rect(0f, rect2.yMax, rect.width, 24f), "PowerLogic.HighBatCutOff".Translate(), CutoffSwitch.HighCutOff))
+                if (Widgets.RadioButtonLabeled(new Rect(0f, lowCutoffRadio.yMax, rect.width, 24f), "PowerLogic.HighBatCutOff".Translate(), CutoffSwitch.HighCutOff))
                 {
                     CutoffSwitch.HighCutOff = true;
                 }
-                Rect rect3 = new Rect(0f, 80f, rect.width, 31f);
+                Rect rangeRect = new Rect(0f, 80f, rect.width, 31f);
                 // The range is edited in place through ref, limited to 0..1.
-                Widgets.FloatRange(rect3, 1, ref CutoffSwitch.range, 0f, 1f, "PowerLogic.CutoffRange");
-                Rect rect4 = new Rect(0f, rect3.yMax + 5f, rect.width, 24f);
-                Widgets.CheckboxLabeled(rect4, "PowerLogic.BatShortRange".Translate(), ref CutoffSwitch.ShortGrab);
+                Widgets.FloatRange(rangeRect, 1, ref CutoffSwitch.range, 0f, 1f, "PowerLogic.CutoffRange");
+                Rect shortRangeBox = new Rect(0f, rangeRect.yMax + 5f, rect.width, 24f);
+                Widgets.CheckboxLabeled(shortRangeBox, "PowerLogic.BatShortRange".Translate(), ref CutoffSwitch.ShortGrab);
                 if (CutoffSwitch.ShortGrab)
                 {
-                    Rect rect5 = new Rect(0f, rect4.yMax, rect.width, 31f);
+                    Rect nestSlider = new Rect(0f, shortRangeBox.yMax, rect.width, 31f);
                     // The slider returns a float that is truncated to an int, so maxnest stays a
                     // whole number from 1 to 10.
-                    CutoffSwitch.maxnest = (int)Widgets.HorizontalSlider(rect5, CutoffSwitch.maxnest, 1, 10);
+                    CutoffSwitch.maxnest = (int)Widgets.HorizontalSlider(nestSlider, CutoffSwitch.maxnest, 1, 10);
                 }
             }
 

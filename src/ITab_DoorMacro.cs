@@ -42,7 +42,7 @@ namespace PowerLogic
         {
             // The bar is rebuilt on every open, so the button closures always act on the currently
             // selected door.
-            this.bar = new ButtonBar(400f);
+            this.bar = new ButtonBar(WinSize.x);
             this.bar.AddButton(ref PLButtonTexDefOf.Open, () =>
             {
                 // Every new action starts with info 60; for a delay, each plus or minus press
@@ -124,7 +124,7 @@ namespace PowerLogic
             float barhigh = this.bar.DrawBar(new Vector2(0, 20));
             // The scroll area fills the space under the button bar and leaves 50 pixels at the
             // bottom of the 400-pixel tab for the copy and paste buttons.
-            Rect outRect = new Rect(0, barhigh, 400f, 400f - barhigh - 50f);
+            Rect outRect = new Rect(0, barhigh, WinSize.x, WinSize.y - barhigh - 50f);
             // Each row is 32 pixels high; for example, 5 actions give a 160-pixel scroll content.
             float height = 32f * GetDoorComp.ActionList.Count();
             Rect viewRect = new Rect(0f, 0f, 395f, height);
@@ -138,29 +138,29 @@ namespace PowerLogic
                 {
                     Widgets.DrawHighlight(rect);
                 }
-                Rect rect2 = new Rect(5, rect.y, 32, 32);
-                Rect rect3 = new Rect(140, rect.y, 30, 30);
-                Rect rect4 = new Rect(180, rect.y, 30, 30);
-                Texture2D texture2D = null;
-                Rect rect5 = new Rect(40, rect.y + 2, 100, 32);
+                Rect iconRect = new Rect(5, rect.y, 32, 32);
+                Rect plusRect = new Rect(140, rect.y, 30, 30);
+                Rect minusRect = new Rect(180, rect.y, 30, 30);
+                Texture2D icon = null;
+                Rect labelRect = new Rect(40, rect.y + 2, 100, 32);
 
                 string tip = string.Empty;
 
                 switch (GetDoorComp.ActionList[i].Name)
                 {
                     case "DoorAddOpenAction":
-                        texture2D = PLButtonTexDefOf.OpenAct;
+                        icon = PLButtonTexDefOf.OpenAct;
                         break;
                     case "DoorAddCloseAction":
-                        texture2D = PLButtonTexDefOf.CloseAct;
+                        icon = PLButtonTexDefOf.CloseAct;
                         break;
                     case "DoorDelay":
                         {
-                            texture2D = PLButtonTexDefOf.DelayAct;
+                            icon = PLButtonTexDefOf.DelayAct;
 
-                            Widgets.Label(rect5, GetDoorComp.ActionList[i].Seconds().ToString());
+                            Widgets.Label(labelRect, GetDoorComp.ActionList[i].Seconds().ToString());
 
-                            if (Widgets.ButtonImage(rect3, PLButtonTexDefOf.Plus))
+                            if (Widgets.ButtonImage(plusRect, PLButtonTexDefOf.Plus))
                             {
                                 // Actions are replaced with new instances, never edited in place,
                                 // so the list entry itself is reassigned.
@@ -168,7 +168,7 @@ namespace PowerLogic
                                         GetDoorComp.ActionList[i].info + 60);
                                 GetDoorComp.ActionList[i] = action;
                             }
-                            if (Widgets.ButtonImage(rect4, PLButtonTexDefOf.Minus))
+                            if (Widgets.ButtonImage(minusRect, PLButtonTexDefOf.Minus))
                             {
                                 // The decrement is only allowed while info is above 0, so a delay
                                 // built in steps of 60 never goes negative.
@@ -183,21 +183,21 @@ namespace PowerLogic
                         }
                         break;
                     case "DoorFlickOff":
-                        texture2D = PLButtonTexDefOf.FlickAct;
+                        icon = PLButtonTexDefOf.FlickAct;
                         break;
                     case "DoorForbid":
-                        texture2D = PLButtonTexDefOf.ForbidAct;
+                        icon = PLButtonTexDefOf.ForbidAct;
                         break;
                     case "DoorUnforbid":
-                        texture2D = PLButtonTexDefOf.UnforbidAct;
+                        icon = PLButtonTexDefOf.UnforbidAct;
                         break;
                     case "DoorChannelSwitch":
                         {
                             // dataint2 holds the channel number and dataint1 holds the slot (1 or
                             // 2).
-                            Widgets.Label(rect5, GetDoorComp.ActionList[i].dataint2.ToString());
-                            Rect overlayrect = new Rect(rect2.x + 18, rect2.y, 16f, 16f);
-                            texture2D = PLButtonTexDefOf.ChannelSwitchAct;
+                            Widgets.Label(labelRect, GetDoorComp.ActionList[i].dataint2.ToString());
+                            Rect overlayrect = new Rect(iconRect.x + 18, iconRect.y, 16f, 16f);
+                            icon = PLButtonTexDefOf.ChannelSwitchAct;
 
                             if (GetDoorComp.hasresearch)
                             {
@@ -214,7 +214,7 @@ namespace PowerLogic
                             // limits from Props, so a channel can't be stepped past either end.
                             if (GetDoorComp.ActionList[i].dataint2 < GetDoorComp.Props.MaxChannel)
                             {
-                                if (Widgets.ButtonImage(rect3, PLButtonTexDefOf.Plus))
+                                if (Widgets.ButtonImage(plusRect, PLButtonTexDefOf.Plus))
                                 {
                                     CompRemoteDoor.DoorAction action = new CompRemoteDoor.DoorAction(GetDoorComp.ActionList[i].Name,
                                       GetDoorComp.ActionList[i].info, GetDoorComp.ActionList[i].dataint1, GetDoorComp.ActionList[i].dataint2 + 1);
@@ -223,7 +223,7 @@ namespace PowerLogic
                             }
                             if (GetDoorComp.ActionList[i].dataint2 > GetDoorComp.Props.MinChannel)
                             {
-                                if (Widgets.ButtonImage(rect4, PLButtonTexDefOf.Minus))
+                                if (Widgets.ButtonImage(minusRect, PLButtonTexDefOf.Minus))
                                 {
                                     CompRemoteDoor.DoorAction action = new CompRemoteDoor.DoorAction(GetDoorComp.ActionList[i].Name,
                                     GetDoorComp.ActionList[i].info, GetDoorComp.ActionList[i].dataint1, GetDoorComp.ActionList[i].dataint2 - 1);
@@ -262,8 +262,8 @@ namespace PowerLogic
                     }
                 }
 
-                // Row types not matched above leave texture2D null.
-                GUI.DrawTexture(rect2, texture2D);
+                // Row types not matched above leave icon null.
+                GUI.DrawTexture(iconRect, icon);
                 // Only delay and channel rows set their own tooltip; every other row gets its
                 // plain key.
                 if (tip == string.Empty)

@@ -50,71 +50,71 @@ namespace PowerLogic
 
             // Only one description is shown, and it comes from the last control the mouse is over.
             string tip = string.Empty;
-            Rect rect2 = new Rect(5, 20, rect.width - 10, 24f);
+            Rect staticRadio = new Rect(5, 20, rect.width - 10, 24f);
 
-            if (Widgets.RadioButtonLabeled(rect2, "PowerLogic.InductorStaticDraw".Translate(), Inductor.drawlimiter))
+            if (Widgets.RadioButtonLabeled(staticRadio, "PowerLogic.InductorStaticDraw".Translate(), Inductor.drawlimiter))
             {
                 Inductor.drawlimiter = true;
             }
-            if (Mouse.IsOver(rect2))
+            if (Mouse.IsOver(staticRadio))
             {
                 tip = "PowerLogic.InductorStaticDrawDesc".Translate();
             }
-            Rect radiorect = new Rect(5, rect2.yMax, rect.width - 10, 24f);
-            if (Widgets.RadioButtonLabeled(radiorect, "PowerLogic.InductorAdaptiveDraw".Translate(), !Inductor.drawlimiter))
+            Rect adaptiveRadio = new Rect(5, staticRadio.yMax, rect.width - 10, 24f);
+            if (Widgets.RadioButtonLabeled(adaptiveRadio, "PowerLogic.InductorAdaptiveDraw".Translate(), !Inductor.drawlimiter))
             {
                 Inductor.drawlimiter = false;
             }
 
-            if (Mouse.IsOver(radiorect))
+            if (Mouse.IsOver(adaptiveRadio))
             {
                 tip = "PowerLogic.InductorAdaptiveDrawDesc".Translate();
             }
 
-            Rect rect3;
+            Rect descRect;
             if (Inductor.drawlimiter)
             {
-                Rect rect4 = new Rect(5f, radiorect.yMax + 5f, rect.width / 2 - 10, 31f);
-                Rect limiterdraw = new Rect(rect4.xMax, radiorect.yMax + 5f, rect.width / 2 - 10, 31f);
-                if (Mouse.IsOver(rect4) || Mouse.IsOver(limiterdraw))
+                Rect limiterLabel = new Rect(5f, adaptiveRadio.yMax + 5f, rect.width / 2 - 10, 31f);
+                Rect limiterdraw = new Rect(limiterLabel.xMax, adaptiveRadio.yMax + 5f, rect.width / 2 - 10, 31f);
+                if (Mouse.IsOver(limiterLabel) || Mouse.IsOver(limiterdraw))
                 {
                     tip = "PowerLogic.InductorLimiterDesc".Translate();
                 }
-                Widgets.Label(rect4, "PowerLogic.InductorLimiter".Translate());
+                Widgets.Label(limiterLabel, "PowerLogic.InductorLimiter".Translate());
 
                 // The static limit can be any int from 0 to int.MaxValue.
-                Widgets.TextFieldNumeric(limiterdraw, ref Inductor.drawlimitersdraw, ref limittext, 0, 2147483647);
-                rect3 = new Rect(5f, rect4.yMax + 5f, rect.width-10f, rect.height - rect4.yMax);
+                Widgets.TextFieldNumeric(limiterdraw, ref Inductor.drawlimitersdraw, ref limittext, 0, int.MaxValue);
+                descRect = new Rect(5f, limiterLabel.yMax + 5f, rect.width-10f, rect.height - limiterLabel.yMax);
             }
             else
             {
-                Rect rect4 = new Rect(5f, radiorect.yMax + 5f, rect.width, 31f);
+                Rect compensatorSlider = new Rect(5f, adaptiveRadio.yMax + 5f, rect.width, 31f);
                 // In adaptive mode the compensator ranges from 0 to 1000 and overdraw from 0 to
                 // 500, both moving in steps of 1.
-                Inductor.drawchangecompensator = Widgets.HorizontalSlider(rect4, Inductor.drawchangecompensator, 0,
+                Inductor.drawchangecompensator = Widgets.HorizontalSlider(compensatorSlider, Inductor.drawchangecompensator, 0,
                     1000, false, "PowerLogic.InductorDrawCompensator".Translate(Inductor.drawchangecompensator.ToStringByStyle(ToStringStyle.Integer)), null, null, 1f);
 
-                if (Mouse.IsOver(rect4))
+                if (Mouse.IsOver(compensatorSlider))
                 {
                     tip = "PowerLogic.InductorDrawCompensatorDesc".Translate();
                 }
-                Rect rect5 = new Rect(5f, rect4.yMax + 5f, rect.width, 31f);
-                Inductor.overdraw = Widgets.HorizontalSlider(rect5, Inductor.overdraw, 0,
+                Rect overdrawSlider = new Rect(5f, compensatorSlider.yMax + 5f, rect.width, 31f);
+                Inductor.overdraw = Widgets.HorizontalSlider(overdrawSlider, Inductor.overdraw, 0,
                     500, false, "PowerLogic.InductorOverDraw".Translate(Inductor.overdraw.ToStringByStyle(ToStringStyle.Integer)), null, null, 1f);
 
-                if (Mouse.IsOver(rect5))
+                if (Mouse.IsOver(overdrawSlider))
                 {
                     tip = "PowerLogic.InductorOverDrawDesc".Translate();
                 }
 
-                Rect rect6 = new Rect(5, rect5.yMax + 5, rect.width, 24f);
-                Widgets.CheckboxLabeled(rect6, "PowerLogic.InductorForcedOverDraw".Translate(), ref Inductor.ForcedOverDraw);
-                if (Mouse.IsOver(rect6))
+                Rect forcedOverdrawBox = new Rect(5, overdrawSlider.yMax + 5, rect.width, 24f);
+                Widgets.CheckboxLabeled(forcedOverdrawBox, "PowerLogic.InductorForcedOverDraw".Translate(), ref Inductor.ForcedOverDraw);
+                if (Mouse.IsOver(forcedOverdrawBox))
                 {
                     tip = "PowerLogic.InductorForcedOverDrawDesc".Translate();
                 }
 
-                Rect positiveonly = new Rect(5, rect6.yMax + 5, rect.width, 24f);
+                Rect positiveonly = new Rect(5, forcedOverdrawBox.yMax + 5, rect.width, 24f);
                 // The old value is saved so the net is recalculated only in the frame where the
                 // checkbox actually changes.
                 var lastpositive = Inductor.positiveonly;
@@ -128,12 +128,12 @@ namespace PowerLogic
                 {
                     tip = "PowerLogic.InductorPositiveOnlyDesc".Translate();
                 }
-                rect3 = new Rect(5f, positiveonly.yMax + 5f, rect.width -10f, rect.height - positiveonly.yMax);
+                descRect = new Rect(5f, positiveonly.yMax + 5f, rect.width -10f, rect.height - positiveonly.yMax);
 
             }
             // The description box fills whatever space is left below the last control.
-            Widgets.DrawBoxSolid(rect3, Color.Lerp(Color.clear, Color.white, 0.2f));
-            Widgets.Label(rect3, tip);
+            Widgets.DrawBoxSolid(descRect, Color.Lerp(Color.clear, Color.white, 0.2f));
+            Widgets.Label(descRect, tip);
         }
         protected override void CloseTab()
         {
