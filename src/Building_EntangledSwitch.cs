@@ -13,7 +13,7 @@ namespace PowerLogic
 		/// <summary>
 		/// The building under the mouse in the tab, drawn as a preview line while trydraw is set.
 		/// </summary>
-		public Building pe;
+		public Building previewTarget;
 		public bool trydraw;
 		private bool switchOn;
 
@@ -36,9 +36,9 @@ namespace PowerLogic
 		public override void Draw()
 		{
 			base.Draw();
-			if (trydraw && pe != null && pe != this)
+			if (trydraw && previewTarget != null && previewTarget != this)
 			{
-				GenDraw.DrawLineBetween(this.TrueCenter(), pe.TrueCenter());
+				GenDraw.DrawLineBetween(this.TrueCenter(), previewTarget.TrueCenter());
 			}
 		}
 

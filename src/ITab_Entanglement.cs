@@ -15,7 +15,7 @@ namespace PowerLogic
     public class ITab_Entanglement : ITab
 	{
         static readonly Vector2 WinSize = new Vector2(400f, 500f);
-        private Vector2 scr = Vector2.zero;
+        private Vector2 scrollpos = Vector2.zero;
 
 		public ITab_Entanglement()
 		{
@@ -34,10 +34,10 @@ namespace PowerLogic
                        where el != this.SelThing && el.PowerComp != null && el.def.EverTransmitsPower && el.def != ThingDefOf.PowerConduit && 
                               !(el.PowerComp is CompPowerBattery ||   el.PowerComp is CompPowerPlant) && el.PowerComp is CompPowerTransmitter
                        select el;
-            var list2 = list.ToList();
+            var candidates = list.ToList();
 
-            Rect pos = new Rect(0f, 0f, rect.width - 10f, 30f * list2.Count());
-            Widgets.BeginScrollView(rect, ref scr, pos, true);
+            Rect viewRect = new Rect(0f, 0f, rect.width - 10f, 30f * candidates.Count());
+            Widgets.BeginScrollView(rect, ref scrollpos, viewRect, true);
             
             Building_EntangledSwitch entswitch = this.SelThing as Building_EntangledSwitch;
 
@@ -46,13 +46,13 @@ namespace PowerLogic
             if (entswitch.Entanglement == null)
             {
                 bool hover = false;
-                for (int index = 0; index < list2.Count; index++)
+                for (int index = 0; index < candidates.Count; index++)
                 {
-                    Rect area = new Rect(5f, (float)(index * 30), pos.width - 10f, 30f);
-                    Widgets.Label(area, list2[index].LabelCap + " " + list2[index].Position.DistanceTo(this.SelThing.Position).ToString());
+                    Rect area = new Rect(5f, index * 30, viewRect.width - 10f, 30f);
+                    Widgets.Label(area, candidates[index].LabelCap + " " + candidates[index].Position.DistanceTo(this.SelThing.Position).ToString());
                     Widgets.DrawHighlightIfMouseover(area);
 
-                    if (entswitch != null && entswitch.Entanglement != null && entswitch.Entanglement == list2[index])
+                    if (entswitch != null && entswitch.Entanglement != null && entswitch.Entanglement == candidates[index])
                     {
                         Widgets.DrawHighlightSelected(area);
                     }
@@ -62,19 +62,19 @@ namespace PowerLogic
                         hover = true;
                         // Hovering a row stores it as the preview target and marks the switch's
                         // mesh dirty so a link can be drawn on the map.
-                        entswitch.pe = list2[index];
+                        entswitch.previewTarget = candidates[index];
                         entswitch.trydraw = true;
                         entswitch.Map.mapDrawer.MapMeshDirty(entswitch.Position, MapMeshFlag.Things, true, false);
                     }
                     if (Widgets.ButtonInvisible(area, false) && entswitch != null)
                     {
-                        var building = list2[index];
+                        var building = candidates[index];
                         // The pairing only happens when the confirmation dialog is accepted.
                         Action action = delegate
                         {
                             entswitch.Entanglement = building;
                         };
-                        Find.WindowStack.Add(Dialog_MessageBox.CreateConfirmation("PowerLogic.EntangleConfirm".Translate(list2[index].LabelCap), action, false));
+                        Find.WindowStack.Add(Dialog_MessageBox.CreateConfirmation("PowerLogic.EntangleConfirm".Translate(candidates[index].LabelCap), action, false));
                     }
                 }
                 if (!hover)
@@ -82,13 +82,13 @@ namespace PowerLogic
                     entswitch.trydraw = false;
                     // With no row under the mouse, the preview points back at the switch itself
                     // and drawing is turned off.
-                    entswitch.pe = entswitch;
+                    entswitch.previewTarget = entswitch;
                     this.SelThing.Map.mapDrawer.MapMeshDirty(entswitch.Position, MapMeshFlag.Things, true, false);
                 }
             }
             else
             {
-                Widgets.Label(new Rect(5f, 0f, pos.width - 10f, 60f), "PowerLogic.EntanglementState".Translate(entswitch.Entanglement.LabelCap));
+                Widgets.Label(new Rect(5f, 0f, viewRect.width - 10f, 60f), "PowerLogic.EntanglementState".Translate(entswitch.Entanglement.LabelCap));
             }
             Widgets.EndScrollView();
             
@@ -100,7 +100,7 @@ namespace PowerLogic
             if (entswitch != null)
             {
                 entswitch.trydraw = false;
-                entswitch.pe = entswitch;
+                entswitch.previewTarget = entswitch;
                 this.SelThing.Map.mapDrawer.MapMeshDirty(entswitch.Position, MapMeshFlag.Things, true, false);
             }
             base.CloseTab();

@@ -27,7 +27,7 @@ namespace PowerLogic.Tests
 
 			Host.Hover = new UnityEngine.Vector2(50f, 60f);
 			Colony.Screen(tab);
-			Assert.Same(sensor, entangled.pe);
+			Assert.Same(sensor, entangled.previewTarget);
 			Assert.Contains("line from (10.5, 0, 10.5) to (14.5, 0, 5.5)", colony.Drawn(entangled));
 			Host.Hover = new UnityEngine.Vector2(50f, 300f);
 			Colony.Screen(tab);
