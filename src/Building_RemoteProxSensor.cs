@@ -56,7 +56,7 @@ namespace PowerLogic
             // Power draw grows with (SensorRange - 3)^1.6. Range 4 draws exactly
             // basePowerConsumption; range 11 draws 8^1.6, about 27.9 times that. Range 3 draws
             // nothing.
-            CompPT.PowerOutput = -CompPT.Props.basePowerConsumption * Mathf.Pow((float)SensorComp.SensorRange - 3f, 1.6f);
+            CompPT.PowerOutput = -CompPT.Props.basePowerConsumption * Mathf.Pow(SensorComp.SensorRange - 3f, 1.6f);
         }
 
         protected override void ReceiveCompSignal(string signal)
