@@ -4,9 +4,9 @@ using System.Collections.ObjectModel;
 namespace PowerLogic
 {
     /// <summary>
-    /// Collection of graph nodes; PowerNet is a type parameter here, not the game's PowerNet class.
+    /// Collection of graph nodes.
     /// </summary>
-    public class NodeList<PowerNet> : Collection<InductorNode<PowerNet>>
+    public class NodeList<T> : Collection<InductorNode<T>>
     {
         public NodeList()
         {
@@ -19,14 +19,14 @@ namespace PowerLogic
         {
             // Add the specified number of items
             for (var i = 0; i < initialSize; i++)
-                Items.Add(default(InductorNode<PowerNet>));
+                Items.Add(default(InductorNode<T>));
         }
 
 
         /// <summary>
         /// Returns the first node whose Value equals value, or null if there is none.
         /// </summary>
-        public InductorNode<PowerNet> FindByValue(PowerNet value)
+        public InductorNode<T> FindByValue(T value)
         {
             // search the list for the value
             foreach (var node in Items)
@@ -49,10 +49,10 @@ namespace PowerLogic
     /// <summary>
     /// Generic graph node holding one value and a list of neighbors.
     /// </summary>
-    public class InductorNode<PowerNet>
+    public class InductorNode<T>
     {
-        public NodeList<PowerNet> neighbors;
-        private PowerNet data;
+        public NodeList<T> neighbors;
+        private T data;
 
 
         public InductorNode()
@@ -60,18 +60,18 @@ namespace PowerLogic
         {
         }
 
-        public InductorNode(PowerNet data)
+        public InductorNode(T data)
             : this(data, null)
         {
         }
 
-        public InductorNode(PowerNet data, NodeList<PowerNet> neighbors)
+        public InductorNode(T data, NodeList<T> neighbors)
         {
             this.data = data;
             this.neighbors = neighbors;
         }
 
-        public PowerNet Value
+        public T Value
         {
             get => data;
             set => data = value;
@@ -81,12 +81,12 @@ namespace PowerLogic
         /// Creates the neighbor list on first access, so this never returns null, unlike the raw
         /// neighbors field.
         /// </summary>
-        public NodeList<PowerNet> Neighbors
+        public NodeList<T> Neighbors
         {
             get
             {
                 if (neighbors == null)
-                    neighbors = new NodeList<PowerNet>();
+                    neighbors = new NodeList<T>();
 
                 return neighbors;
             }
