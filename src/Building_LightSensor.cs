@@ -184,43 +184,43 @@ namespace PowerLogic
             // building.
             r.center = DrawPos + Vector3.up * 0.1f + Vector3.back * offset;
             r.rotation = Rot4.West;
-            Vector2 drawrect = r.preRotationOffset.RotatedBy(r.rotation.AsAngle);
-            r.center += new Vector3(drawrect.x, 0f, drawrect.y);
-            Vector3 vector = new Vector3(r.size.x + r.margin, 1f, r.size.y + r.margin);
+            Vector2 rotatedOffset = r.preRotationOffset.RotatedBy(r.rotation.AsAngle);
+            r.center += new Vector3(rotatedOffset.x, 0f, rotatedOffset.y);
+            Vector3 scale = new Vector3(r.size.x + r.margin, 1f, r.size.y + r.margin);
             Matrix4x4 matrix = default(Matrix4x4);
-            matrix.SetTRS(r.center, r.rotation.AsQuat, vector);
+            matrix.SetTRS(r.center, r.rotation.AsQuat, scale);
             Graphics.DrawMesh(MeshPool.plane10, matrix, r.unfilledMat, 0);
             // Fill below 0.001 is skipped so a near-empty bar draws no sliver.
             if (r.fillPercent > 0.001f)
             {
-                vector = new Vector3(r.size.x * r.fillPercent, 1f, r.size.y);
+                scale = new Vector3(r.size.x * r.fillPercent, 1f, r.size.y);
                 matrix = default(Matrix4x4);
                 Vector3 pos = r.center + Vector3.up * 0.01f;
                 pos.z += r.size.x * 0.5f;
                 // Example: with bar width 0.19 and fill 0.5, the centre moves 0.095 then back
                 // 0.0475, so the filled half lines up with one edge of the bar.
                 pos.z -= 0.5f * r.size.x * r.fillPercent;
-                matrix.SetTRS(pos, r.rotation.AsQuat, vector);
+                matrix.SetTRS(pos, r.rotation.AsQuat, scale);
                 Graphics.DrawMesh(MeshPool.plane10, matrix, r.filledMat, 0);
             }
 
             r.center = DrawPos + Vector3.up * 0.1f + Vector3.left * offset;
             r.rotation = Rot4.South;
 
-            drawrect = r.preRotationOffset.RotatedBy(r.rotation.AsAngle);
-            r.center += new Vector3(drawrect.x, 0f, drawrect.y);
-            vector = new Vector3(r.size.x + r.margin, 1f, r.size.y + r.margin);
+            rotatedOffset = r.preRotationOffset.RotatedBy(r.rotation.AsAngle);
+            r.center += new Vector3(rotatedOffset.x, 0f, rotatedOffset.y);
+            scale = new Vector3(r.size.x + r.margin, 1f, r.size.y + r.margin);
             matrix = default(Matrix4x4);
-            matrix.SetTRS(r.center, r.rotation.AsQuat, vector);
+            matrix.SetTRS(r.center, r.rotation.AsQuat, scale);
             Graphics.DrawMesh(MeshPool.plane10, matrix, r.unfilledMat, 0);
             if (r.fillPercent > 0.001f)
             {
-                vector = new Vector3(r.size.x * r.fillPercent, 1f, r.size.y);
+                scale = new Vector3(r.size.x * r.fillPercent, 1f, r.size.y);
                 matrix = default(Matrix4x4);
                 Vector3 pos = r.center + Vector3.up * 0.01f;
                 pos.x += r.size.x * 0.5f;
                 pos.x -= 0.5f * r.size.x * r.fillPercent;
-                matrix.SetTRS(pos, r.rotation.AsQuat, vector);
+                matrix.SetTRS(pos, r.rotation.AsQuat, scale);
                 Graphics.DrawMesh(MeshPool.plane10, matrix, r.filledMat, 0);
             }
 
