@@ -127,7 +127,7 @@ namespace PowerLogic
 			if (justmade)
 			{
 				foreach (
-					var i in
+					var socket in
 						map.listerBuildings.allBuildingsColonist.Where(
 				            el => el is Building_InputSocket && el.Position.AdjacentToCardinal(Position))
 							.Select(el => el as Building_InputSocket)
@@ -136,11 +136,11 @@ namespace PowerLogic
 					// An inverter can only be taken as the inverter slot; if that slot is already
 					// filled it also fails AddInput, which rejects inverters, so it stays
 					// unclaimed.
-					if ((i is Building_NotInverter) && AddNot(i as Building_NotInverter))
-						i.hasgate = true;
+					if ((socket is Building_NotInverter) && AddNot(socket as Building_NotInverter))
+						socket.hasgate = true;
 
-					else if (AddInput(i))
-						i.hasgate = true;
+					else if (AddInput(socket))
+						socket.hasgate = true;
 				}
 			}
 		}
