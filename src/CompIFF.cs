@@ -42,46 +42,42 @@ namespace PowerLogic
 
         public override IEnumerable<Gizmo> CompGetGizmosExtra()
         {
+            Command_Toggle friend = new Command_Toggle();
+            // Both toggles share one icon and differ only by their green or red tint.
+            friend.icon = FriendIcon;
+            friend.hotKey = KeyBindingDefOf.DesignatorRotateLeft;
+            friend.isActive = () => { return this.TriggerFriends; };
+            friend.toggleAction = delegate { this.TriggerFriends = !this.TriggerFriends; };
+            friend.defaultIconColor = Color.green;
+            // Label and description follow the state at the moment the gizmos are built.
+            if (this.TriggerFriends == false)
             {
-                {
-                    Command_Toggle friend = new Command_Toggle();
-                    // Both toggles share one icon and differ only by their green or red tint.
-                    friend.icon = FriendIcon;
-                    friend.hotKey = KeyBindingDefOf.DesignatorRotateLeft;
-                    friend.isActive = () => { return this.TriggerFriends; };
-                    friend.toggleAction = delegate { this.TriggerFriends = !this.TriggerFriends; };
-                    friend.defaultIconColor = Color.green;
-                    // Label and description follow the state at the moment the gizmos are built.
-                    if (this.TriggerFriends == false)
-                    {
-                        friend.defaultDesc = "PowerLogic.IFFFriendlyOff".Translate();
-                        friend.defaultLabel = "PowerLogic.IFFFriendlyOff".Translate();
-                    }
-                    else
-                    {
-                        friend.defaultDesc = "PowerLogic.IFFFriendlyOn".Translate();
-                        friend.defaultLabel = "PowerLogic.IFFFriendlyOn".Translate();
-                    }
-                    Command_Toggle foe = new Command_Toggle();
-                    foe.icon = FriendIcon;
-                    foe.hotKey = KeyBindingDefOf.DesignatorRotateRight;
-                    foe.defaultIconColor = Color.red;
-                    foe.isActive = () => { return this.TriggerFoes; };
-                    foe.toggleAction = delegate { this.TriggerFoes = !this.TriggerFoes; };
-                    if (this.TriggerFoes == false)
-                    {
-                        foe.defaultDesc = "PowerLogic.IFFFoeOff".Translate();
-                        foe.defaultLabel = "PowerLogic.IFFFoeOff".Translate();
-                    }
-                    else
-                    {
-                        foe.defaultDesc = "PowerLogic.IFFFoeOn".Translate();
-                        foe.defaultLabel = "PowerLogic.IFFFoeOn".Translate();
-                    }
-                    yield return friend;
-                    yield return foe;
-                }
+                friend.defaultDesc = "PowerLogic.IFFFriendlyOff".Translate();
+                friend.defaultLabel = "PowerLogic.IFFFriendlyOff".Translate();
             }
+            else
+            {
+                friend.defaultDesc = "PowerLogic.IFFFriendlyOn".Translate();
+                friend.defaultLabel = "PowerLogic.IFFFriendlyOn".Translate();
+            }
+            Command_Toggle foe = new Command_Toggle();
+            foe.icon = FriendIcon;
+            foe.hotKey = KeyBindingDefOf.DesignatorRotateRight;
+            foe.defaultIconColor = Color.red;
+            foe.isActive = () => { return this.TriggerFoes; };
+            foe.toggleAction = delegate { this.TriggerFoes = !this.TriggerFoes; };
+            if (this.TriggerFoes == false)
+            {
+                foe.defaultDesc = "PowerLogic.IFFFoeOff".Translate();
+                foe.defaultLabel = "PowerLogic.IFFFoeOff".Translate();
+            }
+            else
+            {
+                foe.defaultDesc = "PowerLogic.IFFFoeOn".Translate();
+                foe.defaultLabel = "PowerLogic.IFFFoeOn".Translate();
+            }
+            yield return friend;
+            yield return foe;
         }
     }
 
